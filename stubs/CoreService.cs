@@ -1,6 +1,7 @@
 /* Stand-in for the ImageVault core service. Arguments: URL, SDK key, SDK secret, media folder.
  * POST token with Basic key:secret gives a fresh token; mediastreamservice/media/{id}/{name}
  * with an issued token as Authorization gives {folder}/{id}/{name}. */
+using ImageVault.Client.Authentication;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,7 +43,7 @@ namespace ImageVault.Core
             if (path.Length == 1 && path[0] == "token")
             {
                 status = 401;
-                if (auth == "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(args[1] + ":" + args[2])))
+                if (auth == IvOAuthTokenUtil.BasicCredentials(args[1], args[2]))
                 {
                     var token = Guid.NewGuid().ToString("N");
                     tokens.Add(token);

@@ -54,10 +54,12 @@ namespace ImageVault.Client.Authentication
             using (var web = new WebClient())
             {
                 var identity = _configuration.Authentication.SdkIdentity;
-                web.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(identity.Key + ":" + identity.Secret));
+                web.Headers[HttpRequestHeader.Authorization] = BasicCredentials(identity.Key, identity.Secret);
                 return web.UploadString(new Uri(new Uri(_configuration.ImageVaultCore.Address), "token"), "");
             }
         }
+        internal static string BasicCredentials(string key, string secret) =>
+            "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(key + ":" + secret));
     }
 }
 
