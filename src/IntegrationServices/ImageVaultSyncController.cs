@@ -32,7 +32,7 @@ namespace PELSALIA.ImageVault.IntegrationServices
         {
             try
             {
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var user = ClientConfigurationSection.Instance.Authentication.SdkIdentity.Key;
                 var pass = ClientConfigurationSection.Instance.Authentication.SdkIdentity.Secret;
                 var url = ClientConfigurationSection.Instance.ImageVaultCore.Address;
@@ -75,6 +75,7 @@ namespace PELSALIA.ImageVault.IntegrationServices
                         new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
                     return response;
                 }
+                mediaStreamResponse.Dispose();
                 return Request.CreateResponse<ResponseContentMessage<string>>(HttpStatusCode.OK, new ResponseContentMessage<string>()
                 {
                     ErrorMessage = "Get media file from image vault failed"
