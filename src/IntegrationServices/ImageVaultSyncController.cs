@@ -11,7 +11,6 @@ using ImageVault.Common.Security;
 using log4net;
 using PELSALIA.Framework.Models.Services;
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
@@ -106,7 +105,7 @@ namespace PELSALIA.ImageVault.IntegrationServices
                 c.Authentication.SdkIdentity.Key = user;
                 c.Authentication.SdkIdentity.Secret = pass;
                 c.ImageVaultCore.Address = address;
-                var _authTokenProvider = new IvOAuthTokenUtil(c, (string)null, (IList<string>)null);
+                var _authTokenProvider = new IvOAuthTokenUtil(c, null, null);
                 return _authTokenProvider.GetAuthToken();
             }
             catch (Exception ex)
