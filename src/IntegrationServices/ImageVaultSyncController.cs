@@ -37,17 +37,17 @@ namespace PELSALIA.ImageVault.IntegrationServices
                 var url = ClientConfigurationSection.Instance.ImageVaultCore.Address;
                 // GetToken returns an empty string on any failure, so the check below is how
                 // sign-in errors reach the caller.
-                var tok = GetToken(user, pass, url);
+                var token = GetToken(user, pass, url);
                 // The status stays 200 here, so callers must read the body's ErrorMessage to
                 // detect failure.
-                if (string.IsNullOrEmpty(tok))
+                if (string.IsNullOrEmpty(token))
                     return Request.CreateResponse<ResponseContentMessage<string>>(HttpStatusCode.OK,
                         new ResponseContentMessage<string>()
                         {
                             ErrorMessage = "Get auth token from image vault failed. Invalid username/password or server connection"
                         });
                 client.BaseAddress = new Uri(ClientConfigurationSection.Instance.ImageVaultCore.Address);
-                client.DefaultRequestHeaders.Add("Authorization", tok);
+                client.DefaultRequestHeaders.Add("Authorization", token);
                 // Relative resolution replaces the base's last segment unless the configured
                 // address ends with a slash.
                 var mediaBase = new Uri(client.BaseAddress, "mediastreamservice/media/");
@@ -65,9 +65,9 @@ namespace PELSALIA.ImageVault.IntegrationServices
                 // falls through to the error body.
                 if (mediaStreamResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var img = mediaStreamResponse.Content.ReadAsStreamAsync().Result;
+                    var mediaStream = mediaStreamResponse.Content.ReadAsStreamAsync().Result;
                     var response = new HttpResponseMessage(HttpStatusCode.OK);
-                    response.Content = new StreamContent(img);
+                    response.Content = new StreamContent(mediaStream);
                     // The upstream content type is replaced, so every file is served as a generic
                     // binary download.
                     response.Content.Headers.ContentType =
@@ -101,12 +101,12 @@ namespace PELSALIA.ImageVault.IntegrationServices
         {
             try
             {
-                var c = new ClientConfigurationSection();
-                c.Authentication.SdkIdentity.Key = user;
-                c.Authentication.SdkIdentity.Secret = pass;
-                c.ImageVaultCore.Address = address;
-                var _authTokenProvider = new IvOAuthTokenUtil(c, null, null);
-                return _authTokenProvider.GetAuthToken();
+                var configuration = new ClientConfigurationSection();
+                configuration.Authentication.SdkIdentity.Key = user;
+                configuration.Authentication.SdkIdentity.Secret = pass;
+                configuration.ImageVaultCore.Address = address;
+                var authTokenProvider = new IvOAuthTokenUtil(configuration, null, null);
+                return authTokenProvider.GetAuthToken();
             }
             catch (Exception ex)
             {
